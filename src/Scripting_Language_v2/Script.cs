@@ -63,6 +63,7 @@ namespace Scripting_Language
                                 found = true;
 
                                 i += 2;
+                                break;
                             }
                         }
                     }
@@ -79,6 +80,7 @@ namespace Scripting_Language
                     }
                     if (!found) Console.Write(tokens[i] + " ");
                 }
+                Console.WriteLine();
             }
 
             //for (CU/CD) {int} ... end
@@ -174,6 +176,7 @@ namespace Scripting_Language
                                     found = true;
 
                                     i += 2;
+                                    break;
                                 }
                             }
                         }
@@ -200,12 +203,13 @@ namespace Scripting_Language
                     }
 
                 }
+                Console.WriteLine(total);
             }
 
             //Subtract nums
             if (tokens[0] == "minus" || tokens[0] == "sub" || tokens[0] == "subtract")
             {
-                int total = 0;
+                int total = StringToNumber(variables.ContainsKey(tokens[1]) ? variables[tokens[1]] : tokens[1]);
 
                 for (int i = 2; i < tokens.Length; i++)
                 {
@@ -222,6 +226,7 @@ namespace Scripting_Language
                                     found = true;
 
                                     i += 2;
+                                    break;
                                 }
                             }
                         }
@@ -247,6 +252,7 @@ namespace Scripting_Language
                         Console.WriteLine("Failed to add numbers together. Number at place " + i + " may be invalid.");
                     }
                 }
+                Console.WriteLine(total);
             }
 
             //Variable declaration
