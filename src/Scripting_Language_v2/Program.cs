@@ -54,7 +54,14 @@ namespace Scripting_Language
         {
             foreach (string s in scripts)
             {
-                scriptList.Add(new Script(s));
+                try
+                {
+                    scriptList.Add(new Script(s));
+                }
+                catch
+                {
+                    Console.WriteLine("'" + s + "' was not found. Please assure it was created.");
+                }
             }
         }
     }

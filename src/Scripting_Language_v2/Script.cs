@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.IO;
+using System.Text;
 
 namespace Scripting_Language
 {
@@ -57,7 +58,7 @@ namespace Scripting_Language
                     {
                         foreach (string arrayName in arrays.Keys)
                         {
-                            if (tokens[i + 1] == arrayName)
+                            if (i + 2 < tokens.Length && tokens[i + 1] == arrayName && StringToNumber(tokens[i + 2]) >= 0 && StringToNumber(tokens[i + 2]) < arrays[arrayName].Count)
                             {
                                 Console.Write(arrays[tokens[i + 1]][StringToNumber(tokens[i + 2])]);
                                 found = true;
@@ -88,16 +89,19 @@ namespace Scripting_Language
             {
                 if (tokens[1] == "cu")
                 {
+                    StreamReader file = sr;
                     try
                     {
                         List<string> cmdList = new List<string>();
                         bool done = false;
+                        int depth = 0;
 
                         while (!done)
                         {
-                            cmdList.Add(sr.ReadLine());
+                            cmdList.Add(sr.ReadLine() ?? "end");
+                            if (cmdList[cmdList.Count - 1].Split(' ')[0] == "for") depth++;
 
-                            if (cmdList[cmdList.Count - 1] == "end")
+                            if (cmdList[cmdList.Count - 1] == "end" && depth-- == 0)
                             {
                                 done = true;
                             }
@@ -106,7 +110,8 @@ namespace Scripting_Language
                         int max = StringToNumber(tokens[2]);
                         for (int i = 0; i < max; i++)
                         {
-                            foreach (string cmd in cmdList)
+                            sr = new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(string.Join("\n", cmdList))));
+                            for (string cmd = sr.ReadLine(); cmd != null; cmd = sr.ReadLine())
                             {
                                 InterpretCommand(cmd);
                             }
@@ -116,22 +121,26 @@ namespace Scripting_Language
                     {
 
                     }
+                    sr = file;
                 }
 
                 #region CD
 
                 if (tokens[1] == "cd")
                 {
+                    StreamReader file = sr;
                     try
                     {
                         List<string> cmdList = new List<string>();
                         bool done = false;
+                        int depth = 0;
 
                         while (!done)
                         {
-                            cmdList.Add(sr.ReadLine());
+                            cmdList.Add(sr.ReadLine() ?? "end");
+                            if (cmdList[cmdList.Count - 1].Split(' ')[0] == "for") depth++;
 
-                            if (cmdList[cmdList.Count - 1] == "end")
+                            if (cmdList[cmdList.Count - 1] == "end" && depth-- == 0)
                             {
                                 done = true;
                             }
@@ -140,7 +149,8 @@ namespace Scripting_Language
                         int i = StringToNumber(tokens[2]);
                         for (; i > 0; i--)
                         {
-                            foreach (string cmd in cmdList)
+                            sr = new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(string.Join("\n", cmdList))));
+                            for (string cmd = sr.ReadLine(); cmd != null; cmd = sr.ReadLine())
                             {
                                 InterpretCommand(cmd);
                             }
@@ -150,6 +160,7 @@ namespace Scripting_Language
                     {
 
                     }
+                    sr = file;
                 }
 
                 #endregion
@@ -258,7 +269,7 @@ namespace Scripting_Language
             //Variable declaration
             if (tokens[0] == "var" || tokens[0] == "$" || tokens[0] == "variable")
             {
-                variables.Add(tokens[1], "0"); //Initialize value
+                variables[tokens[1]] = "0"; //Initialize value
                 if (tokens.Length > 2) variables[tokens[1]] = tokens[2]; //Set value if defined in start
             }
 
@@ -273,7 +284,7 @@ namespace Scripting_Language
                 }
                 else
                 {
-                    variables.Add(tokens[1], read);
+                    variables[tokens[1]] = read;
                 }
 
             }
@@ -281,7 +292,7 @@ namespace Scripting_Language
             //Arrays init
             if (tokens[0] == "array" || tokens[0] == "arr" || tokens[0] == "list")
             {
-                arrays.Add(tokens[1], new List<string>());
+                arrays[tokens[1]] = new List<string>();
             }
         }
 

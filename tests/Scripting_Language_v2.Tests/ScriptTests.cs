@@ -21,7 +21,7 @@ namespace Scripting_Language
             Console.SetOut(output);
             Console.SetIn(new StringReader(input));
             Script script = new Script(scriptPath);
-            ((Thread)typeof(Script).GetField("scriptThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(script)).Join();
+            ((Thread)typeof(Script).GetField("scriptThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(script)).Join(30000);
             return output.ToString();
         }
 
@@ -53,7 +53,7 @@ namespace Scripting_Language
         public void StartRunsEveryScriptThatInfoTxtNames()
         {
             string folder = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(folder, "info.txt"), "one.txt\ntwo.txt\n");
+            File.WriteAllText(Path.Combine(folder, "info.txt"), "one.txt\nmissing.txt\ntwo.txt\n");
             File.WriteAllText(Path.Combine(folder, "one.txt"), "show alpha");
             File.WriteAllText(Path.Combine(folder, "two.txt"), "show beta");
             StringBuilder output = new StringBuilder();
@@ -62,7 +62,8 @@ namespace Scripting_Language
             {
                 WaitFor(output, "Press a key to open 'info.txt' and start opening files.");
                 program.StandardInput.Write("x");
-                WaitFor(output, "2 scripts opened.");
+                WaitFor(output, "3 scripts opened.");
+                WaitFor(output, "'missing.txt' was not found.");
                 WaitFor(output, "alpha");
                 WaitFor(output, "beta");
             }
@@ -101,24 +102,29 @@ namespace Scripting_Language
         public void VariablesHoldTheirValueOrZero()
         {
             Assert.Equal("507\n", Run("var x 5\n$ y\nvariable z 7\nshow x y z"));
+            Assert.Equal("2\n", Run("var x 1\nvar x 2\nshow x"));
         }
 
         [Fact]
         public void ShowPrintsWordsValuesAndElementsEachLineOnItsOwn()
         {
             Assert.Equal("hi 5\n4\n", Run("var x 5\nlist nums\nread a nums\nprint hi x\nwrite a nums 0", "4\n"));
+            Assert.Equal("a nums 0 \n", Run("list nums\nshow a nums 0"));
         }
 
         [Fact]
         public void ReadFillsArraysAndNewVariables()
         {
             Assert.Equal("4Bob\n", Run("array nums\nread arr nums\nread name\nshow a nums 0 name", "4\nBob\n"));
+            Assert.Equal("AlBob\n", Run("list nums\nread a nums\nlist nums\nread a nums\nread name\nread name\nshow a nums 0 name", "4\nAl\nJo\nBob\n"));
         }
 
         [Fact]
         public void LoopsRunTheirBodyNTimes()
         {
             Assert.Equal("up \nup \ndown \ndown \n", Run("for cu 2\nshow up\nend\nfor cd 2\nshow down\nend"));
+            Assert.Equal("in \nout \nin \nout \nafter \n", Run("for cu 2\nfor cd 1\nshow in\nend\nshow out\nend\nshow after"));
+            Assert.Equal("up \nup \n", Run("for cu 2\nshow up"));
         }
 
         [Fact]
