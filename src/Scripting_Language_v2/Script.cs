@@ -107,10 +107,11 @@ namespace Scripting_Language
                             }
                         }
 
+                        byte[] body = Encoding.UTF8.GetBytes(string.Join("\n", cmdList));
                         int max = StringToNumber(tokens[2]);
                         for (int i = 0; i < max; i++)
                         {
-                            sr = new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(string.Join("\n", cmdList))));
+                            sr = new StreamReader(new MemoryStream(body));
                             for (string cmd = sr.ReadLine(); cmd != null; cmd = sr.ReadLine())
                             {
                                 InterpretCommand(cmd);
@@ -146,10 +147,11 @@ namespace Scripting_Language
                             }
                         }
 
+                        byte[] body = Encoding.UTF8.GetBytes(string.Join("\n", cmdList));
                         int i = StringToNumber(tokens[2]);
                         for (; i > 0; i--)
                         {
-                            sr = new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(string.Join("\n", cmdList))));
+                            sr = new StreamReader(new MemoryStream(body));
                             for (string cmd = sr.ReadLine(); cmd != null; cmd = sr.ReadLine())
                             {
                                 InterpretCommand(cmd);
